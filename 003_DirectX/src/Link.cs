@@ -699,8 +699,8 @@ namespace DirectX
 			int kind2 = map[p2.y,p2.x];
 			int arrayIndex = FindApointedItemInStack(p1);
 			WriteLog("b.txt");
-			// Passes kind1, the map code, where the overload is given a kind.
-			// FindApointedItemInStack uses kind - 1 for the same code.
+			// Passes kind1, the map code; the overload takes kind - 1 from it, as
+			// FindApointedItemInStack does.
 			RemovePositionFromStack(kind1,arrayIndex);
 			WriteLog("b.txt");
 			arrayIndex = FindApointedItemInStack(p2);
