@@ -35,6 +35,12 @@ namespace Tests
 			catch (TargetInvocationException e) { throw e.InnerException; }
 		}
 
+		/// <summary>The control of that type and text (or, with text null, the first of that type) on a window.</summary>
+		public static T Find<T>(Control parent, string text = null) where T : Control
+		{
+			return parent.Controls.OfType<T>().First(c => text == null || c.Text == text);
+		}
+
 		public static T Get<T>(object target, string name)
 		{
 			return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
@@ -61,7 +67,7 @@ namespace Tests
 							known.Add(form);
 							closed++;
 							if (onDialog != null) onDialog(form);
-							form.Close();
+							if (!form.IsDisposed && form.DialogResult == DialogResult.None) form.Close();
 						}
 				};
 				timer.Start();

@@ -424,6 +424,7 @@ namespace MapEditor {
 					currentMapId = 0;
 					map = mapCollection[currentMapId].MapArray;
 					this.tbxCurrentMap.Text     = "1";
+					this.tbxMapName.Text        = mapCollection[currentMapId].Name;
 					panelMainGround.Visible     = true;
 
 					isModified  = false;
@@ -475,7 +476,7 @@ namespace MapEditor {
             if (null == saveFileName) {
                 NewFile();
             } else {
-                currentMapId++;
+                currentMapId        = mapCollection.Count;
                 tbxCurrentMap.Text  = (currentMapId + 1).ToString();
 
                 // map
@@ -486,6 +487,7 @@ namespace MapEditor {
                 newMap.ItemAmount   = 0;
 
                 mapCollection.Add(newMap);
+                tbxMapName.Text     = newMap.Name;
 
                 InitMap();
                 
@@ -513,7 +515,9 @@ namespace MapEditor {
             
             // After any delete, the view returns to the first map.
             currentMapId        = 0;
+            map                 = mapCollection[currentMapId].MapArray;
             tbxCurrentMap.Text  = "1";
+            tbxMapName.Text     = mapCollection[currentMapId].Name;
 
             isModified          = true;
             
