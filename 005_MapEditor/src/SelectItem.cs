@@ -166,7 +166,7 @@ namespace MapEditor
                 MessageBox.Show(string.Format("您所输入的图形数与您所选择的数目不相同,请核对后重试,您选择了{0},您输入了{1}", 
                     currentMap.ItemAmount.ToString(), tempAmount.ToString() ));
             else
-                Dispose();
+                Close();
         }
 	    #endregion
 
