@@ -21,16 +21,6 @@ namespace Tests
 			Ui.Call(game, "LineGame_MouseDown", game, new MouseEventArgs(MouseButtons.Left, 1, at.X, at.Y, 0));
 		}
 
-		static Color OnScreen(Control window, Point at)
-		{
-			using (Bitmap shot = new Bitmap(1, 1))
-			{
-				using (Graphics g = Graphics.FromImage(shot))
-					g.CopyFromScreen(window.PointToScreen(at), Point.Empty, new Size(1, 1));
-				return shot.GetPixel(0, 0);
-			}
-		}
-
 		/// <summary>Main runs; a timer ticking inside its frame loop plays, then closes the window.</summary>
 		static void PlayMain(Action<LineGame, Link> play)
 		{
@@ -65,7 +55,7 @@ namespace Tests
 				using (Bitmap sheet = new Bitmap(Configuration.Config.Instance().ItemFile))
 				{
 					Color tile = sheet.GetPixel(kind % 11 * Common.ITEM_WIDTH + Common.ITEM_WIDTH / 2, kind / 11 * Common.ITEM_HEIGHT + Common.ITEM_HEIGHT / 2);
-					Assert.Equal(tile.ToArgb(), OnScreen(game, CellCentre(p1)).ToArgb());
+					Assert.Equal(tile.ToArgb(), Ui.OnScreen(game, CellCentre(p1)).ToArgb());
 				}
 				int before = link.itemAmount;
 

@@ -107,6 +107,7 @@ namespace Tests
 				Click(editor, 2, 1);
 				Assert.Equal(1, Dialogs(() => Ui.Call(editor, "btnSelectItem_Click", editor, EventArgs.Empty), d => Assign(d, "1")));
 				Assert.Equal(1, Maps(editor)[0].EachItemAmount[0]);
+				Assert.True(editor.Enabled);
 			}
 		}
 

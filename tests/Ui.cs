@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -39,6 +40,17 @@ namespace Tests
 		public static T Find<T>(Control parent, string text = null) where T : Control
 		{
 			return parent.Controls.OfType<T>().First(c => text == null || c.Text == text);
+		}
+
+		/// <summary>The colour that reached the screen at a point of a window.</summary>
+		public static Color OnScreen(Control window, Point at)
+		{
+			using (Bitmap shot = new Bitmap(1, 1))
+			{
+				using (Graphics g = Graphics.FromImage(shot))
+					g.CopyFromScreen(window.PointToScreen(at), Point.Empty, new Size(1, 1));
+				return shot.GetPixel(0, 0);
+			}
 		}
 
 		public static T Get<T>(object target, string name)

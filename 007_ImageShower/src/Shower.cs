@@ -131,6 +131,9 @@ namespace ImageShower
 				// Columns are visited from right to left inside each row.
 				for (int j = Common.MAP_WIDTH - 1; j >= 0; j--) {
 					if (map[i, j] > 0) {
+						g.DrawTile(j * (Common.ITEM_WIDTH - Common.ITEM_WIDTH_BORDER) + Common.ITEM_WIDTH_BORDER,
+							i * (Common.ITEM_HEIGHT - Common.ITEM_HEIGHT_BORDER) + Common.ITEM_HEIGHT_BORDER,
+							tile[map[i, j] - 1]);
 					}
 				}
 			}

@@ -126,7 +126,11 @@ namespace Microsoft.DirectX.DirectDraw
 		{
 			g.InterpolationMode = InterpolationMode.NearestNeighbor;
 			g.PixelOffsetMode = PixelOffsetMode.Half;
-			g.DrawImage(source, destRect, srcRect, GraphicsUnit.Pixel);
+			if (destRect.Size == srcRect.Size)
+				g.DrawImage(source, destRect, srcRect, GraphicsUnit.Pixel);
+			else	// libgdiplus does not stretch a part of an image: stretch a copy of the part
+				using (Bitmap part = source.Clone(srcRect, source.PixelFormat))
+					g.DrawImage(part, destRect);
 		}
 
 		public void Draw(Surface source, Rectangle srcRect, DrawFlags flags)
