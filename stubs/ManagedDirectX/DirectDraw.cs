@@ -163,6 +163,7 @@ namespace Microsoft.DirectX.DirectDraw
 		public IntPtr GetDc()
 		{
 			dcGraphics = Graphics.FromImage(bitmap);
+			GC.SuppressFinalize(dcGraphics);	// a context never released must not fail when collected
 			return dcGraphics.GetHdc();
 		}
 
