@@ -108,5 +108,42 @@ namespace Tests
 				Assert.False(Ui.Get<bool>(game, "isHelp"));
 			});
 		}
+		[Fact]
+		public void TheCountdownStopsAt329AndAResizeIsUndone()
+		{
+			PlayMain((game, link) =>
+			{
+				Ui.Set(game, "overTime", 328);
+				Ui.Call(game, "TimerEventProcessor", new object[] { null });
+				Ui.Call(game, "TimerEventProcessor", new object[] { null });
+				Assert.Equal(329, Ui.Get<int>(game, "overTime"));
+
+				game.ClientSize = new Size(300, 200);
+				Assert.Equal(new Size(Common.SCENE_WIDTH, Common.SCENE_HEIGHT), game.ClientSize);
+			});
+		}
+
+		[Fact]
+		public void PassStartsANewRoundFromTheMapFileAndDeadReshuffles()
+		{
+			PlayMain((game, link) =>
+			{
+				Common.Position p1, p2;
+				link.CanLinked(out p1, out p2);
+				Click(game, p1);
+				Click(game, p2);
+				Ui.Set(game, "overTime", 100);
+				Assert.Equal(1, Ui.CloseDialogs(() => Ui.Call(game, "link_Passed", link, EventArgs.Empty)));
+				Assert.InRange(Ui.Get<int>(game, "overTime"), 0, 1);
+				Assert.Equal(Common.MAP_HEIGHT * Common.MAP_WIDTH - link.CurrentMap.Cast<int>().Count(c => c == 0), link.itemAmount);
+				Assert.Equal(98, link.itemAmount);
+
+				int[,] before = (int[,])link.CurrentMap.Clone();
+				Assert.Equal(1, Ui.CloseDialogs(() => Ui.Call(game, "link_Deaded", link, EventArgs.Empty)));
+				Assert.Equal(98, link.itemAmount);
+				Assert.NotEqual(before.Cast<int>(), link.CurrentMap.Cast<int>());
+				Assert.Equal(before.Cast<int>().OrderBy(c => c), link.CurrentMap.Cast<int>().OrderBy(c => c));
+			});
+		}
 	}
 }

@@ -31,7 +31,7 @@ namespace Tests
 			Type type = target as Type ?? target.GetType();
 			MethodInfo method = type.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)
 				.First(m => m.Name == name && m.GetParameters().Length == args.Length
-					&& m.GetParameters().Zip(args, (p, a) => p.ParameterType.IsInstanceOfType(a)).All(fits => fits));
+					&& m.GetParameters().Zip(args, (p, a) => a == null || p.ParameterType.IsInstanceOfType(a)).All(fits => fits));
 			try { return method.Invoke(target is Type ? null : target, args); }
 			catch (TargetInvocationException e) { throw e.InnerException; }
 		}
