@@ -35,11 +35,6 @@ namespace Tests
 			Ui.Call(editor, "pictureBox_MouseDown", Cell(editor, x, y), new MouseEventArgs(button, 1, 1, 1, 0));
 		}
 
-		static int Dialogs(Action action, Action<Form> onDialog = null)
-		{
-			return Ui.CloseDialogs(action, onDialog);
-		}
-
 		static void Enter(Editor editor, string number)
 		{
 			Box(editor, "tbxCurrentMap").Text = number;
@@ -59,7 +54,7 @@ namespace Tests
 		{
 			Editor editor = NewEditor();
 			Click(editor, 1, 1); Click(editor, 2, 1); Click(editor, 5, 3); Click(editor, 1, 7);
-			Assert.Equal(1, Dialogs(() => Ui.Call(editor, "btnSelectItem_Click", editor, EventArgs.Empty), d => Assign(d, "1", "1")));
+			Assert.Equal(1, Ui.CloseDialogs(() => Ui.Call(editor, "btnSelectItem_Click", editor, EventArgs.Empty), d => Assign(d, "1", "1")));
 			Box(editor, "tbxMapName").Text = name;
 			Ui.Set(editor, "saveFileName", file);
 			Ui.Call(editor, "SaveFile");
@@ -68,7 +63,7 @@ namespace Tests
 
 		static int Open(Editor editor, string file)
 		{
-			return Dialogs(() => Ui.Call(editor, "OpenFile"), dialog =>
+			return Ui.CloseDialogs(() => Ui.Call(editor, "OpenFile"), dialog =>
 			{
 				if (dialog.Text != "Open") return;
 				dialog.Controls.OfType<ComboBox>().ElementAt(1).Text = file;	// Mono's file name box
@@ -101,11 +96,11 @@ namespace Tests
 		{
 			using (Editor editor = NewEditor())
 			{
-				Assert.Equal(1, Dialogs(() => Ui.Call(editor, "btnSelectItem_Click", editor, EventArgs.Empty), d => Assert.IsNotType<MapEditor.SelectItem>(d)));
+				Assert.Equal(1, Ui.CloseDialogs(() => Ui.Call(editor, "btnSelectItem_Click", editor, EventArgs.Empty), d => Assert.IsNotType<MapEditor.SelectItem>(d)));
 				Click(editor, 1, 1);
-				Assert.Equal(1, Dialogs(() => Ui.Call(editor, "btnSelectItem_Click", editor, EventArgs.Empty), d => Assert.IsNotType<MapEditor.SelectItem>(d)));
+				Assert.Equal(1, Ui.CloseDialogs(() => Ui.Call(editor, "btnSelectItem_Click", editor, EventArgs.Empty), d => Assert.IsNotType<MapEditor.SelectItem>(d)));
 				Click(editor, 2, 1);
-				Assert.Equal(1, Dialogs(() => Ui.Call(editor, "btnSelectItem_Click", editor, EventArgs.Empty), d => Assign(d, "1")));
+				Assert.Equal(1, Ui.CloseDialogs(() => Ui.Call(editor, "btnSelectItem_Click", editor, EventArgs.Empty), d => Assign(d, "1")));
 				Assert.Equal(1, Maps(editor)[0].EachItemAmount[0]);
 				Assert.True(editor.Enabled);
 			}
@@ -121,11 +116,11 @@ namespace Tests
 			{
 				dialog.Show();
 				Assert.Equal(EditorCommon.GRAPH_KIND_COUNT, dialog.Controls.OfType<PictureBox>().Count());
-				Assert.Equal(1, Dialogs(() => Assign(dialog, "1", "x")));
+				Assert.Equal(1, Ui.CloseDialogs(() => Assign(dialog, "1", "x")));
 				Assert.False(dialog.IsDisposed);
-				Assert.Equal(1, Dialogs(() => Assign(dialog, "1", "2")));
+				Assert.Equal(1, Ui.CloseDialogs(() => Assign(dialog, "1", "2")));
 				Assert.False(dialog.IsDisposed);
-				Assert.Equal(0, Dialogs(() => Assign(dialog, "1", "1")));
+				Assert.Equal(0, Ui.CloseDialogs(() => Assign(dialog, "1", "1")));
 				Assert.True(dialog.IsDisposed);
 				Assert.Equal(new[] { 1, 1 }, map.EachItemAmount.Take(2));
 				Assert.True(dialog.IsModified);
@@ -139,7 +134,7 @@ namespace Tests
 			using (Editor editor = NewEditor())
 			{
 				Ui.Set(editor, "saveFileName", file);
-				Assert.Equal(1, Dialogs(() => Ui.Call(editor, "SaveFile")));
+				Assert.Equal(1, Ui.CloseDialogs(() => Ui.Call(editor, "SaveFile")));
 				Assert.False(File.Exists(file));
 			}
 			using (SavedEditor(file, "first")) { }
@@ -169,10 +164,10 @@ namespace Tests
 				Ui.Call(editor, "AddMap");
 				Box(editor, "tbxMapName").Text = "second";
 				Assert.Equal(1, Current(editor));
-				Assert.Equal(1, Dialogs(() => Enter(editor, "1")));	// unsaved changes: not saved
+				Assert.Equal(1, Ui.CloseDialogs(() => Enter(editor, "1")));	// unsaved changes: not saved
 				Assert.Equal("first", Box(editor, "tbxMapName").Text);
-				Assert.Equal(1, Dialogs(() => Enter(editor, "0")));
-				Assert.Equal(1, Dialogs(() => Enter(editor, "x")));
+				Assert.Equal(1, Ui.CloseDialogs(() => Enter(editor, "0")));
+				Assert.Equal(1, Ui.CloseDialogs(() => Enter(editor, "x")));
 				Assert.Equal(0, Current(editor));
 
 				// Add while the first of two maps is on screen: the new, third map is shown and edited
