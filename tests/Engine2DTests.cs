@@ -93,6 +93,15 @@ namespace Tests
 				Assert.Equal(Color.White.ToArgb(), Ui.OnScreen(form, new Point(5, 5)).ToArgb());
 				Assert.Equal(Color.FromArgb(40, 40, 0).ToArgb(), Ui.OnScreen(form, new Point(99, 79)).ToArgb());
 				Assert.Equal(Color.White.ToArgb(), Ui.OnScreen(form, new Point(89, 79)).ToArgb());
+
+
+				// a map of the screen's size gives one view, one two cells wider three
+				Tile map = new Tile(new Bitmap(g.ScreenWidth + 20, g.ScreenHeight)) { Name = "map", TileWidth = 10, TileHeight = 10 };
+				g.AddMapTile(map);
+				Assert.Equal(10, tiles.Count);
+				Assert.True(tiles.ContainsKey("map0101") && tiles.ContainsKey("map0103"));
+				g.AddMapTile(new Tile(new Bitmap(g.ScreenWidth, g.ScreenHeight)) { Name = "screen" });
+				Assert.True(tiles.ContainsKey("screen0101"));
 			}
 		}
 
@@ -129,6 +138,8 @@ namespace Tests
 			using (Form form = new Form())
 			{
 				Environment.CurrentDirectory = Ui.ProgramFolder;
+				typeof(SoundEffect).GetField("playing", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+				SoundEffect.Stop();	// nothing played yet: nothing to stop
 				SoundPlayer.Player player = new SoundPlayer.Player(form);
 				player.InitSound();
 				player.PlayBgSound();

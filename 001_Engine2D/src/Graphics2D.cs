@@ -22,6 +22,7 @@ namespace Engine2D //2D 引擎
 		private System.Drawing.Font _font;
 		//意外なところで勉強になるイベントハンドラの定義
 		private DrawFunc drawHandler;
+		private IntPtr graphicsDc = IntPtr.Zero;	// the back buffer's DC handed out by Graphics
 		/// <summary>
 		/// Add and remove are synchronized so handlers can be attached from other threads without
 		/// losing a combine or remove.
@@ -147,15 +148,17 @@ namespace Engine2D //2D 引擎
 
 		public void ChangeTile(Tile tile)			//Update PictureBank
 		{
+			if (Tiles[tile.Name] != null)
+				((Surface)Tiles[tile.Name]).Dispose();
 			Tiles[tile.Name] = CreateSurface(tile);
 		}
 
 		public void AddMapTile(Tile tile)
 		{
 			// Counts screen-sized windows stepped by one tile; e.g. a 1600-wide map, 800-wide
-			// screen and 32-wide tiles give 25 columns.
-			int MapWidth = (tile.Width - ScreenWidth) / tile.TileWidth;
-			int MapHeight = (tile.Height - ScreenHeight) / tile.TileHeight;
+			// screen and 32-wide tiles give 26 columns, a screen-sized map one.
+			int MapWidth = (tile.Width - ScreenWidth + tile.TileWidth) / tile.TileWidth;
+			int MapHeight = (tile.Height - ScreenHeight + tile.TileHeight) / tile.TileHeight;
 			for (int i = 0; i < MapWidth; i++)
 				for (int j = 0; j < MapHeight; j++)
 				{
@@ -198,9 +201,8 @@ namespace Engine2D //2D 引擎
 		{
 			description.Clear();
 			description.SurfaceCaps.OffScreenPlain = true;
-			Surface surface = new Surface(
-				new Bitmap(filename), description, display);
-			return surface;
+			using (Bitmap bitmap = new Bitmap(filename))
+				return new Surface(bitmap, description, display);
 		}
 		
 		//画像を切り抜いて取る処理
@@ -264,14 +266,16 @@ namespace Engine2D //2D 引擎
 			}
 			if (pic.Width > (ScreenWidth - x))
 			{
-				picwidth = ScreenWidth - x;
+				picwidth = ScreenWidth - cutx;
 				over = true;
 			}
 			if (pic.Height > (ScreenHeight - y))
 			{
-				picheigh = ScreenHeight - y;
+				picheigh = ScreenHeight - cuty;
 				over = true;
 			}
+			if (picwidth <= 0 || picheigh <= 0)	// wholly off the screen
+				return;
 			if (over)
 			{
 				Rectangle source = new Rectangle(left, top, picwidth, picheigh);
@@ -327,6 +331,8 @@ namespace Engine2D //2D 引擎
 			g.DrawImage(bmp, x, y);
 			g.Dispose();
 			back.ReleaseDc(dc);
+			if (over)
+				bmp.Dispose();
 		}
 		public void DrawTileAlpha(int x, int y, Tile pic, bool docut)
 		{
@@ -342,11 +348,19 @@ namespace Engine2D //2D 引擎
 		{
 			get
 			{
-				// The DC taken here is not released by this property; the caller holds it.
-				IntPtr dc = back.GetDc();
-				Graphics g = Graphics.FromHdc(dc);
+				// The DC taken here is released by the next read of this property or by ReDraw,
+				// before the back buffer is shown.
+				ReleaseGraphicsDc();
+				graphicsDc = back.GetDc();
+				Graphics g = Graphics.FromHdc(graphicsDc);
 				return g;
 			}
+		}
+		private void ReleaseGraphicsDc()
+		{
+			if (graphicsDc != IntPtr.Zero)
+				back.ReleaseDc(graphicsDc);
+			graphicsDc = IntPtr.Zero;
 		}
 		public System.Drawing.Color ForeColor 
 		{
@@ -469,14 +483,16 @@ namespace Engine2D //2D 引擎
 		{
 			//Restore
 			display.RestoreAllSurfaces();
-			if (drawHandler != null)
-				drawHandler.Invoke(this);
+			DrawFunc handler = drawHandler;
+			if (handler != null)
+				handler.Invoke(this);
 		}
 
 		public void ReDraw()			//バックサーフェスからプライマリへの転送
 		{
 			if (front == null)
 				return;
+			ReleaseGraphicsDc();
 			// Nothing is presented while the form is minimized.
 			if (Window.FindForm().WindowState == FormWindowState.Minimized)
 				return;
@@ -489,8 +505,9 @@ namespace Engine2D //2D 引擎
 				else
 					front.Draw(rModDst, back, DrawFlags.Wait);
 				// Handlers run after the present, so what they draw appears on the next frame.
-				if (drawHandler != null)				//描画時に行うユーザーの処理
-					drawHandler(this);
+				DrawFunc handler = drawHandler;
+				if (handler != null)				//描画時に行うユーザーの処理
+					handler(this);
 				if (ShowFPS)				//FPSの表示
 					DrawFPS();
 			}

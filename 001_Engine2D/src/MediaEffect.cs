@@ -66,11 +66,12 @@ namespace Engine2D
 			playing = soundbuffer;
 		}
 		/// <summary>
-		/// Stops only the sound last started by Play.
+		/// Stops only the sound last started by Play, if any.
 		/// </summary>
 		public static void Stop()
 		{
-			playing.Stop();
+			if (playing != null)
+				playing.Stop();
 		}
 	}
 }

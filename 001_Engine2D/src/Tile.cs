@@ -44,7 +44,8 @@ namespace Engine2D//2D 引擎
 		public Tile(string tilename, string filename)
 		{
 			Name = tilename;
-			ImageData = new Bitmap(Image.FromFile(filename));
+			using (Image image = Image.FromFile(filename))
+				ImageData = new Bitmap(image);
 			TileWidth = Width = ImageData.Width;
 			TileHeight = Height = ImageData.Height;
 		}
@@ -57,7 +58,8 @@ namespace Engine2D//2D 引擎
 		public Tile(string tilename, string filename, int row, int col)
 		{
 			Name = tilename;
-			ImageData = new Bitmap(Image.FromFile(filename));
+			using (Image image = Image.FromFile(filename))
+				ImageData = new Bitmap(image);
 			Width = ImageData.Width;
 			Height = ImageData.Height;
 			Rows = row;
@@ -71,7 +73,8 @@ namespace Engine2D//2D 引擎
 		public Tile(string tilename, string filename, Size tileSize)
 		{
 			Name = tilename;
-			ImageData = new Bitmap(Image.FromFile(filename));
+			using (Image image = Image.FromFile(filename))
+				ImageData = new Bitmap(image);
 			Width = ImageData.Width;
 			Height = ImageData.Height;
 			TileWidth = tileSize.Width;

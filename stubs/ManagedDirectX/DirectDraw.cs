@@ -50,7 +50,7 @@ namespace Microsoft.DirectX.DirectDraw
 		public Control Window;
 	}
 
-	public class Surface
+	public class Surface : IDisposable
 	{
 		private readonly Device device;
 		private Bitmap bitmap;
@@ -158,6 +158,12 @@ namespace Microsoft.DirectX.DirectDraw
 		public void Flip(Surface back, FlipFlags flags)
 		{
 			Paint(new Rectangle(Point.Empty, back.bitmap.Size), back.bitmap, new Rectangle(Point.Empty, back.bitmap.Size));
+		}
+
+		public void Dispose()
+		{
+			if (bitmap != null) bitmap.Dispose();
+			if (keyed != null) keyed.Dispose();
 		}
 
 		public IntPtr GetDc()
