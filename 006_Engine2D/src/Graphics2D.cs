@@ -41,6 +41,7 @@ namespace Engine2D
 		#endregion
 
 		private string WindowCaption;
+		private IntPtr graphicsDc = IntPtr.Zero;	// the back buffer's DC handed out by Graphics
 
 		#region FPS
 		private float total = 0, count = 0;
@@ -175,18 +176,20 @@ namespace Engine2D
 
 		public void ChangeTile( Tile tile )
 		{
+			if ( Tiles[tile.Name] != null )
+				( (Ddraw.Surface)Tiles[tile.Name] ).Dispose();
 			Tiles[tile.Name] = CreateSurface( tile );
 		}
 
 		/// <summary>
 		/// Cuts a large map into screen-sized views stepped one tile apart. With an image 1600
-		/// wide, screen 800, tile 32: (1600-800)/32 = 25 views across. A map no larger than the
-		/// screen yields none.
+		/// wide, screen 800, tile 32: (1600-800+32)/32 = 26 views across. A map of the screen's
+		/// size yields one, a smaller map none.
 		/// </summary>
 		public void AddMapTile( Tile tile )
 		{
-			int nWidth = ( tile.Width - ScreenWidth ) / tile.TileWidth;
-			int nHeight = ( tile.Height - ScreenHeight ) / tile.TileHeight;
+			int nWidth = ( tile.Width - ScreenWidth + tile.TileWidth ) / tile.TileWidth;
+			int nHeight = ( tile.Height - ScreenHeight + tile.TileHeight ) / tile.TileHeight;
 			for( int i = 0; i < nWidth; i++ )
 			{
 				for( int j = 0; j < nHeight; j++ )
@@ -232,8 +235,8 @@ namespace Engine2D
 		{
 			description.Clear();
 			description.SurfaceCaps.OffScreenPlain = true;
-			Ddraw.Surface surface = new Ddraw.Surface( new Bitmap(filename), description, display );
-			return surface;
+			using ( Bitmap bitmap = new Bitmap(filename) )
+				return new Ddraw.Surface( bitmap, description, display );
 		}
 
 		/// <summary>
@@ -303,14 +306,16 @@ namespace Engine2D
 			}
 			if ( pic.Width > ScreenWidth - x )
 			{
-				nWidth = ScreenWidth - x;
+				nWidth = ScreenWidth - dx;
 				docrop = true;
 			}
 			if ( pic.Height > ScreenHeight - y )
 			{
-				nHeight = ScreenHeight - y;
+				nHeight = ScreenHeight - dy;
 				docrop = true;
 			}
+			if ( nWidth <= 0 || nHeight <= 0 )	// wholly off the screen
+				return;
 
 			if ( docrop )
 			{
@@ -371,6 +376,8 @@ namespace Engine2D
 			g2d.DrawImage( srcImage, x, y );
 			g2d.Dispose();
 			back.ReleaseDc( hdc );
+			if ( docut )
+				srcImage.Dispose();
 		}
 
 		public void DrawTileAlpha( int x, int y, Tile pic, bool docut )
@@ -383,17 +390,25 @@ namespace Engine2D
 		}
 
 		/// <summary>
-		/// Each read locks the back buffer with GetDc and nothing here releases it; callers must
-		/// pair it with a release before drawing via DirectDraw again.
+		/// Each read locks the back buffer with GetDc; the next read or ReDraw releases it, so
+		/// what is drawn with it must be done before either.
 		/// </summary>
 		public System.Drawing.Graphics Graphics
 		{
 			get
 			{
-				IntPtr hdc = back.GetDc();
-				System.Drawing.Graphics g2d = Graphics.FromHdc( hdc );
+				ReleaseGraphicsDc();
+				graphicsDc = back.GetDc();
+				System.Drawing.Graphics g2d = Graphics.FromHdc( graphicsDc );
 				return g2d;
 			}
+		}
+
+		private void ReleaseGraphicsDc()
+		{
+			if ( graphicsDc != IntPtr.Zero )
+				back.ReleaseDc( graphicsDc );
+			graphicsDc = IntPtr.Zero;
 		}
 
 		public Color ForeColor
@@ -593,6 +608,7 @@ namespace Engine2D
 		public void ReDraw()
 		{
 			if ( front == null ) return;
+			ReleaseGraphicsDc();
 
 			// Skipping while minimised avoids blitting to a client area that has no screen
 			// position.

@@ -32,14 +32,15 @@ namespace Engine2D
 			soundbuffer.SetCurrentPosition(0); 			
 			soundbuffer.Play(0, Sound.BufferPlayFlags.Default); 
 			
-			// Only the most recent sound is tracked, so Stop halts that one alone and fails before
-			// any Play.
+			// Only the most recent sound is tracked, so Stop halts that one alone and does nothing
+			// before any Play.
 			playing = soundbuffer;
 		}
 
 		public static void Stop()
 		{
-			playing.Stop();
+			if( playing != null )
+				playing.Stop();
 		}
 	}
 }

@@ -42,7 +42,8 @@ namespace Engine2D
 		{
 			this.Name = filename;
 
-			ImageData = new Bitmap( System.Drawing.Image.FromFile( filename ) );
+			using ( System.Drawing.Image image = System.Drawing.Image.FromFile( filename ) )
+				ImageData = new Bitmap( image );
 			TileWidth = Width = ImageData.Width;
 			TileHeight = Height = ImageData.Height;
 		}
@@ -51,7 +52,8 @@ namespace Engine2D
 		{
 			Name = tilename;
 
-			ImageData = new Bitmap( System.Drawing.Image.FromFile( filename ) );
+			using ( System.Drawing.Image image = System.Drawing.Image.FromFile( filename ) )
+				ImageData = new Bitmap( image );
 			TileWidth = Width = ImageData.Width;
 			TileHeight = Height = ImageData.Height;
 		}
@@ -64,7 +66,8 @@ namespace Engine2D
 		{
 			this.Name = filename;
 
-			ImageData = new Bitmap( System.Drawing.Image.FromFile( filename ) );
+			using ( System.Drawing.Image image = System.Drawing.Image.FromFile( filename ) )
+				ImageData = new Bitmap( image );
 			Width = ImageData.Width;
 			Height = ImageData.Height;
 			Rows = row;
@@ -77,7 +80,8 @@ namespace Engine2D
 		{
 			Name = tilename;
 
-			ImageData = new Bitmap( System.Drawing.Image.FromFile( filename ) );
+			using ( System.Drawing.Image image = System.Drawing.Image.FromFile( filename ) )
+				ImageData = new Bitmap( image );
 			Width = ImageData.Width;
 			Height = ImageData.Height;
 			Rows = row;
@@ -90,7 +94,8 @@ namespace Engine2D
 		{
 			Name = tilename;
 
-			ImageData = new Bitmap( System.Drawing.Image.FromFile( filename ) );
+			using ( System.Drawing.Image image = System.Drawing.Image.FromFile( filename ) )
+				ImageData = new Bitmap( image );
 			Width = ImageData.Width;
 			Height = ImageData.Height;
 			TileWidth = tileSize.Width;
