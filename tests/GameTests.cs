@@ -133,6 +133,7 @@ namespace Tests
 			Link link = Board("", ".112", ".2222", ".2.33");
 			Assert.False(IsLink(link, P(3, 1), P(1, 3)));
 			Assert.False(IsLink(link, P(2, 1), P(3, 1)));
+			Assert.False(IsLink(link, P(1, 2), P(1, 2)));	// a tile with itself
 			Assert.Equal(10, link.itemAmount);
 			AssertConsistent(link);
 		}

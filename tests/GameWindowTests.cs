@@ -132,9 +132,12 @@ namespace Tests
 				link.CanLinked(out p1, out p2);
 				Click(game, p1);
 				Click(game, p2);
-				Ui.Set(game, "overTime", 100);
+				Ui.Set(game, "overTime", 329);
+				Ui.Call(game, "TimerEventProcessor", new object[] { null });	// the countdown ends and stops
 				Assert.Equal(1, Ui.CloseDialogs(() => Ui.Call(game, "link_Passed", link, EventArgs.Empty)));
 				Assert.InRange(Ui.Get<int>(game, "overTime"), 0, 1);
+				System.Threading.Thread.Sleep(1600);
+				Assert.InRange(Ui.Get<int>(game, "overTime"), 1, 2);	// and runs again in the new round
 				Assert.Equal(Common.MAP_HEIGHT * Common.MAP_WIDTH - link.CurrentMap.Cast<int>().Count(c => c == 0), link.itemAmount);
 				Assert.Equal(98, link.itemAmount);
 

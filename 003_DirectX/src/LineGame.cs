@@ -258,6 +258,9 @@ namespace DirectX
 			soundPlayer.PlayBgSound();
 			soundPlayer.PlayStartSound();
 			overTime = 0;
+			// A countdown stopped at its end in the last round runs again.
+			if(timer != null)
+				timer.Change(TimerInterval,TimerInterval);
 			isOver = false;
 			drawLineTimes = 0;
 
@@ -430,7 +433,8 @@ namespace DirectX
 
 					System.Drawing.Rectangle rSource = new Rectangle(0,0,20,39);
 
-					g.Draw(g.CreateSurface(vElecLine.NextTile()),rTo,rSource);
+					using(Surface piece = g.CreateSurface(vElecLine.NextTile()))
+						g.Draw(piece,rTo,rSource);
 
 				}
 			}
@@ -463,7 +467,8 @@ namespace DirectX
 
 					System.Drawing.Rectangle rSource = new Rectangle(0,0,35,20);
 
-					g.Draw(g.CreateSurface(hElecLine.NextTile()),rTo,rSource);
+					using(Surface piece = g.CreateSurface(hElecLine.NextTile()))
+						g.Draw(piece,rTo,rSource);
                     
 				}
 			}

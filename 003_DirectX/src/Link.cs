@@ -251,6 +251,7 @@ namespace DirectX
 							}
 							catch(IndexOutOfRangeException e)
 							{
+								isOk = false;
 								string s = "Y测试:map[tmpvx,buffer1[nChkLink1,0] - mStep] ------buffer1[nChkLink1,1]={0},buffer2[nChkLink2,1]={1},nChkLink1={2},nChkLink1={3},OpNum={4},nStep={5},mStep={6},tmpvx={7},";
 								string strDetail = string.Format(s,buffer1[nChkLink1,1].ToString(),buffer2[nChkLink2,1],nChkLink1.ToString(),nChkLink2.ToString(),nOp.ToString(),nStep.ToString(),mStep.ToString(),
 									tmpvx.ToString());
@@ -512,9 +513,9 @@ namespace DirectX
 		{
 			do
 			{
-				// The post-increment tests the old index, so index GRAPH_KIND_COUNT can still be
-				// read from items before -1 is returned.
-				if(itemArrayOrder++ >= Common.GRAPH_KIND_COUNT)
+				// The pre-increment tests the new index, so -1 is returned before items is read
+				// past its end.
+				if(++itemArrayOrder >= Common.GRAPH_KIND_COUNT)
 					return -1;
 			}while(items[itemArrayOrder] == 0);
 			
@@ -523,7 +524,7 @@ namespace DirectX
 
 		private void AppendItemStack(int itemArrayOrder,Common.Position p)
 		{
-			for(int i = 0;i < items[itemArrayOrder] * 2;i++)
+			for(int i = 0;i < items[itemArrayOrder];i++)
 			{
 				if(!CheckPositionNull(itemStack[itemArrayOrder][i]))
 				{
