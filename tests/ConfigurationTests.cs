@@ -42,7 +42,8 @@ namespace Tests
 			map.EachItemAmount = new int[] { 1 };
 			map.ItemAmount = 2;
 			string file = Path.Combine(folder, "maps.dat");
-			BinFile.Write(file, new MapCollection(new Map[] { map }));
+			Assert.Throws<System.Runtime.Serialization.SerializationException>(() => BinFile.Write(file, this));
+			BinFile.Write(file, new MapCollection(new Map[] { map }));	// the failed write closed the file
 
 			MapCollection read = (MapCollection)BinFile.Read(file);
 			Assert.Equal(1, read.MapAmount);

@@ -23,8 +23,14 @@ public class ConfigHelper
 				new XmlTextReader(xmlfile);
 			// With no resolver, external DTDs and entities named in the file are not fetched.
 			xtr.XmlResolver = null;
-			returnObject= xser.Deserialize(xtr);
-			xtr.Close();
+			try
+			{
+				returnObject= xser.Deserialize(xtr);
+			}
+			finally
+			{
+				xtr.Close();
+			}
 		}
 		else
 			throw new FileNotFoundException(xmlfile);

@@ -136,6 +136,7 @@ namespace Configuration
 
 		public void Insert(int index, Map value)
 		{
+			mapAmount++;
 			List.Insert(index,value);
 		}
 

@@ -67,9 +67,15 @@ namespace Configuration
 				}
 				else
 				{
-					object obj = bf.Deserialize(fs);
-					fs.Close();
-					return obj;
+					try
+					{
+						object obj = bf.Deserialize(fs);
+						return obj;
+					}
+					finally
+					{
+						fs.Close();
+					}
 				}
 			}
 			else
@@ -84,8 +90,14 @@ namespace Configuration
 			Stream fs = new FileStream(datafile,
 				FileMode.Create,FileAccess.Write,FileShare.None);
 
-			bf.Serialize(fs, obj);
-			fs.Close();
+			try
+			{
+				bf.Serialize(fs, obj);
+			}
+			finally
+			{
+				fs.Close();
+			}
 		}
 
 	}
