@@ -88,6 +88,9 @@ namespace Tests
 				Assert.Equal(0, Maps(editor)[0].MapArray[1, 2]);
 				Assert.Equal(1, Maps(editor)[0].ItemAmount);
 				Assert.Null(Cell(editor, 2, 1).Image);
+
+				Assert.Equal(1, Ui.CloseDialogs(() => Ui.Call(editor, "Exit")));	// unsaved changes: not saved
+				Assert.True(editor.IsDisposed);
 			}
 		}
 
@@ -103,6 +106,9 @@ namespace Tests
 				Assert.Equal(1, Ui.CloseDialogs(() => Ui.Call(editor, "btnSelectItem_Click", editor, EventArgs.Empty), d => Assign(d, "1")));
 				Assert.Equal(1, Maps(editor)[0].EachItemAmount[0]);
 				Assert.True(editor.Enabled);
+				Ui.Set(editor, "isModified", true);
+				Assert.Equal(1, Ui.CloseDialogs(() => Ui.Call(editor, "btnSelectItem_Click", editor, EventArgs.Empty)));	// closed unchanged
+				Assert.True(Ui.Get<bool>(editor, "isModified"));
 			}
 		}
 
@@ -152,6 +158,11 @@ namespace Tests
 
 				File.WriteAllText(file, "");
 				Assert.Equal(2, Open(editor, file));
+				File.WriteAllText(file, "not a map file");
+				Assert.Equal(2, Open(editor, file));
+				Assert.Equal("first", Maps(editor)[0].Name);	// the maps on screen stay
+				Click(editor, 6, 3);
+				Assert.Equal(5, Maps(editor)[0].ItemAmount);
 			}
 		}
 
@@ -166,12 +177,18 @@ namespace Tests
 				Assert.Equal(1, Current(editor));
 				Assert.Equal(1, Ui.CloseDialogs(() => Enter(editor, "1")));	// unsaved changes: not saved
 				Assert.Equal("first", Box(editor, "tbxMapName").Text);
+				Assert.True(Ui.Get<bool>(editor, "isModified"));
 				Assert.Equal(1, Ui.CloseDialogs(() => Enter(editor, "0")));
 				Assert.Equal(1, Ui.CloseDialogs(() => Enter(editor, "x")));
+				Assert.Equal(1, Ui.CloseDialogs(() => Enter(editor, "-")));
+				Assert.Equal(1, Ui.CloseDialogs(() => Enter(editor, "-2")));
+				Assert.True(EditorCommon.IsNumber("-2"));
 				Assert.Equal(0, Current(editor));
 
 				// Add while the first of two maps is on screen: the new, third map is shown and edited
+				PictureBox shown = Cell(editor, 1, 1);
 				Ui.Call(editor, "AddMap");
+				Assert.True(shown.IsDisposed);
 				Assert.Equal(3, Maps(editor).Count);
 				Assert.Equal(2, Current(editor));
 				Assert.Equal("", Box(editor, "tbxMapName").Text);

@@ -62,7 +62,7 @@ namespace MapEditor
 			{
 				if (!Char.IsNumber(_strCheck,i)) 
 				{
-					if (0 == i && _strCheck.Substring(0) == "-") 
+					if (0 == i && 1 < nLength && _strCheck.Substring(0, 1) == "-") 
 						continue;
 					return false;
 				}

@@ -32,8 +32,8 @@ namespace MapEditor {
         private System.Windows.Forms.Panel panelMainGround;
         private Image image;
         /// <summary>
-        /// Clicks, name edits, New, Add and Delete set this flag. Only a write, a load or a map
-        /// switch clears it.
+        /// Clicks, name edits, New, Add and Delete set this flag. Only a write or a load clears
+        /// it.
         /// </summary>
         private bool isModified = false;
         private string saveFileName;
@@ -254,6 +254,8 @@ namespace MapEditor {
 			this.tbxMapAmount.Text = mapCollection.Count.ToString();
 			
 			Map currentMap = mapCollection[currentMapId];
+            for (int i = panelMainGround.Controls.Count - 1; i >= 0; i--)
+                panelMainGround.Controls[i].Dispose();
             panelMainGround.Controls.Clear();
             
 			for (int y = 0; y < Common.MAP_HEIGHT; y++) 
@@ -413,14 +415,18 @@ namespace MapEditor {
 			
 			if(DialogResult.OK == openFileDialog.ShowDialog())
 			{
-				saveFileName = openFileDialog.FileName;
-                   
-                this.mapCollection = (MapCollection)BinFile.Read(saveFileName);
+				MapCollection readMaps = null;
+				try {
+					readMaps = BinFile.Read(openFileDialog.FileName) as MapCollection;
+				} catch (System.Runtime.Serialization.SerializationException) {
+				}
 
-				if (null == this.mapCollection || this.mapCollection.Count <= 0)
+				if (null == readMaps || readMaps.Count <= 0)
 					MessageBox.Show("该地图文件不正确，请确认后重试，如果你想新建地图文件，请点击新建！");
 				else
 				{
+					saveFileName = openFileDialog.FileName;
+					this.mapCollection = readMaps;
 					currentMapId = 0;
 					map = mapCollection[currentMapId].MapArray;
 					this.tbxCurrentMap.Text     = "1";
@@ -528,23 +534,27 @@ namespace MapEditor {
         /// Disposing the main form closes it, which ends Application.Run in Main.
         /// </summary>
         private void Exit() {
+            // is save
+            CheckIsSave();
+
             Dispose();
         }
         #endregion
 
         #region 输入当前显示的地图ID后应用处理
         /// <summary>
-        /// Enter (key value 13) switches to the typed 1-based map number. "0" is rejected, and
-        /// numbers above Count return without a message. With no collection, any key clears the
-        /// box.
+        /// Enter (key value 13) switches to the typed 1-based map number. A number below 1 is
+        /// rejected, and numbers above Count return without a message. With no collection, any
+        /// key clears the box.
         /// </summary>
         private void tbxCurrentMap_KeyDown(object sender, System.Windows.Forms.KeyEventArgs e) {
             if (null == mapCollection || mapCollection.Count <= 0)
                 this.tbxCurrentMap.Text = string.Empty;
             else if (13 == e.KeyValue)
-                if ("0" != tbxCurrentMap.Text && Common.IsNumber(tbxCurrentMap.Text)) {
-                    // Must run before the switch, because isModified is cleared afterwards.
+                if (Common.IsNumber(tbxCurrentMap.Text) && 0 < int.Parse(tbxCurrentMap.Text)) {
+                    // Must run before the switch; edits it does not save stay marked unsaved.
                     CheckIsSave();
+                    bool isModifiedBefore = isModified;
 					
 					int currentMapIdTemp = int.Parse(tbxCurrentMap.Text);
 					if (mapCollection.Count < currentMapIdTemp)
@@ -552,10 +562,10 @@ namespace MapEditor {
                     // The box is 1-based: typing 2 shows mapCollection[1].
                     currentMapId = currentMapIdTemp - 1;
                     map = mapCollection[currentMapId].MapArray;
-                    // The name is set before isModified is cleared, since this assignment fires
-                    // tbxMapName_TextChanged and would mark the map modified again.
+                    // The name is set before isModified is restored, since this assignment fires
+                    // tbxMapName_TextChanged and would mark the maps modified.
                     this.tbxMapName.Text = mapCollection[currentMapId].Name;
-                    isModified = false;
+                    isModified = isModifiedBefore;
 
                     InitMap();
                 } else
@@ -597,7 +607,7 @@ namespace MapEditor {
                SelectItem si    = new SelectItem(mapCollection[currentMapId]);
                 si.ShowDialog();
 
-                isModified      = si.IsModified;
+                isModified      = isModified || si.IsModified;
             } else
                 MessageBox.Show("The items must large than zero and gemeled!");
         }

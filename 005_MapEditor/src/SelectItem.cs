@@ -150,7 +150,7 @@ namespace MapEditor
                     if (null == value || value.Length <= 0) 
                         continue;
                     // 检查是否为数字
-                    if (Common.IsNumber(value)) {
+                    if (Common.IsNumber(value) && 0 <= int.Parse(value)) {
                         currentMap.EachItemAmount[i] = int.Parse(value);
                         tempAmount +=  currentMap.EachItemAmount[i] * 2;
                     } else {
