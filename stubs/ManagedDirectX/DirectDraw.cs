@@ -1,6 +1,6 @@
 // Stand-in for Managed DirectX's DirectDraw (a renderer, Windows only): a Surface is a
 // System.Drawing.Bitmap drawn with GDI+, and the primary surface paints into its window.
-// Only the members that Engine2D (001 and 006), the game and ImageShower call.
+// Only the members that Engine2D (both copies), the game and ImageShower call.
 using System;
 using System.Drawing;
 using System.Drawing.Drawing2D;
