@@ -149,23 +149,21 @@ namespace Configuration
 		/// <summary>
 		/// A typed enumerator lets foreach yield Map without casts.
 		/// </summary>
-		public BooksEnumerator GetEnumerator()
+		public MapEnumerator GetEnumerator()
 		{ 
-			return new BooksEnumerator(this); 
+			return new MapEnumerator(this); 
 		}
 
-		public class BooksEnumerator : IEnumerator 
+		public class MapEnumerator : IEnumerator 
 		{
 			
 			private IEnumerator      _enumerator; 
-			private IEnumerable      _temp;
 			
-			public BooksEnumerator(MapCollection mappings) 
+			public MapEnumerator(MapCollection mappings) 
 			{
-				this._temp      = (IEnumerable)(mappings); 
 				// Walks the live list, so changing the collection during enumeration makes
 				// MoveNext throw InvalidOperationException.
-				this._enumerator = _temp.GetEnumerator(); 
+				this._enumerator = ((IEnumerable)mappings).GetEnumerator(); 
 			}
 			
 			public Map Current

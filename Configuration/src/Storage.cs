@@ -69,8 +69,7 @@ namespace Configuration
 				{
 					try
 					{
-						object obj = bf.Deserialize(fs);
-						return obj;
+						return bf.Deserialize(fs);
 					}
 					finally
 					{
