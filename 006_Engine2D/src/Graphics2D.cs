@@ -365,7 +365,7 @@ namespace Engine2D
 			if ( docut )
 			{
 				Rectangle rect = new Rectangle( 0, 0, nWidth, nHeight );
-				srcImage = (Bitmap)pic.ImageData.Clone( rect, pic.ImageData.PixelFormat );
+				srcImage = pic.ImageData.Clone( rect, pic.ImageData.PixelFormat );
 			}
 
 			// The surface stays locked to GDI until ReleaseDc, so the DC must be released before
@@ -399,8 +399,7 @@ namespace Engine2D
 			{
 				ReleaseGraphicsDc();
 				graphicsDc = back.GetDc();
-				System.Drawing.Graphics g2d = Graphics.FromHdc( graphicsDc );
-				return g2d;
+				return Graphics.FromHdc( graphicsDc );
 			}
 		}
 

@@ -172,10 +172,10 @@ namespace Engine2D
 			set
 			{
 				int nKey = value.ToArgb();
-				int nKey1 = (Color.Black).ToArgb();
-				if ( nKey == nKey1 ) { this.UseColorKey = true; return;}
+				int nBlack = (Color.Black).ToArgb();
+				if ( nKey == nBlack ) { this.UseColorKey = true; return;}
 
-				Color zakel = Color.FromArgb( 0, 0, 8 );
+				Color nearBlack = Color.FromArgb( 0, 0, 8 );
 				for ( int i = 0; i < ImageData.Width; i++ )
 				{
 					for ( int j = 0; j < ImageData.Height; j++ )
@@ -183,7 +183,7 @@ namespace Engine2D
 						int c = ImageData.GetPixel( i, j ).ToArgb();
 						// Black pixels are moved first, so pixels recoloured to black in this pass
 						// are not touched again.
-						if ( c == nKey1 ) { ImageData.SetPixel( i, j, zakel ); continue; }
+						if ( c == nBlack ) { ImageData.SetPixel( i, j, nearBlack ); continue; }
 						if ( c == nKey )	  ImageData.SetPixel( i, j, Color.Black );
 					}
 				}

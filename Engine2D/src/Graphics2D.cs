@@ -352,8 +352,7 @@ namespace Engine2D //2D 引擎
 				// before the back buffer is shown.
 				ReleaseGraphicsDc();
 				graphicsDc = back.GetDc();
-				Graphics g = Graphics.FromHdc(graphicsDc);
-				return g;
+				return Graphics.FromHdc(graphicsDc);
 			}
 		}
 		private void ReleaseGraphicsDc()
@@ -540,8 +539,7 @@ namespace Engine2D //2D 引擎
 			}
 			else
 			{
-				Form form = Window.FindForm();
-				form.Text = WindowCaption + "(FPS=" + FPS + ")(" + fps + ")";
+				Window.FindForm().Text = WindowCaption + "(FPS=" + FPS + ")(" + fps + ")";
 			}
 		}
 	}

@@ -155,13 +155,13 @@ namespace Engine2D//2D 引擎
 					UseColorKey = true;
 				else
 				{
-					Color data = Color.FromArgb(0, 0, 8);
+					Color nearBlack = Color.FromArgb(0, 0, 8);
 					for (int i = 0; i < ImageData.Width; i++)
 						for (int j = 0; j < ImageData.Height; j++)
 						{
 							int color = ImageData.GetPixel(i, j).ToArgb();
 							if (color == black)
-								ImageData.SetPixel(i, j, data);
+								ImageData.SetPixel(i, j, nearBlack);
 							else if (color == c)
 								ImageData.SetPixel(i, j, Color.Black);
 						}
@@ -188,7 +188,7 @@ namespace Engine2D//2D 引擎
 					for (int j = 0; j < ImageData.Height; j++)
 					{
 						Color c = ImageData.GetPixel(i, j);
-						ImageData.SetPixel(i, j, Color.FromArgb(value, (int)c.R, (int)c.G, (int)c.B));
+						ImageData.SetPixel(i, j, Color.FromArgb(value, c.R, c.G, c.B));
 					}
 			}
 		}
