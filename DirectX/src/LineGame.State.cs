@@ -16,8 +16,8 @@ namespace DirectX
 			timeFullFileName = "skin/timeFull.gif";
 			timeEmptyFileName = "skin/timeEmpty.gif";
 			selectedFileName = "skin/Selected.gif";
-			vElecLineFineName = "skin/vElecLine.gif";
-			hElecLineFineName = "skin/hElecLine.gif";
+			vElecLineFileName = "skin/vElecLine.gif";
+			hElecLineFileName = "skin/hElecLine.gif";
 		}
 
 		/// <summary>

@@ -37,7 +37,7 @@ namespace DirectX
 		private Surface timeEmptySource;
 
 		private Tile vElecLine,hElecLine;
-		private string vElecLineFineName,hElecLineFineName;
+		private string vElecLineFileName,hElecLineFileName;
 
 		private Tile selectedTile;
 		private string backGroundFileName,itemsFileName;
@@ -156,8 +156,7 @@ namespace DirectX
 		/// </summary>
 		private	void InitializeCursor()
 		{
-			Cursor cur = new Cursor("windy.cur");
-			this.Cursor = cur;
+			this.Cursor = new Cursor("windy.cur");
 		}
 
 		/// <summary>
@@ -185,7 +184,7 @@ namespace DirectX
 				if(overTime > 300 && overTime % 3 == 0)
 					soundPlayer.TimenotifySound();
 			}
-			else timer.Change(-1,-1);
+			else timer.Change(Timeout.Infinite,Timeout.Infinite);
 		}
 
 		/// <summary>
@@ -204,10 +203,8 @@ namespace DirectX
 
 			g = new Graphics2D(this);
 
-			System.Drawing.Font f = new System.Drawing.Font( System.Drawing.FontFamily.GenericSansSerif ,
+			g.Font = new System.Drawing.Font( System.Drawing.FontFamily.GenericSansSerif ,
 				15 ,System.Drawing.FontStyle.Bold,System.Drawing.GraphicsUnit.Pixel);
-
-			g.Font = f;
 			g.FontTransparency = true;
 
 			g.OnDraw += new DrawFunc(DisplayFrame);
@@ -220,11 +217,11 @@ namespace DirectX
 			
 			selectedTile.AlphaColor = System.Drawing.Color.FromArgb(255,255,255,255);
 
-			vElecLine = new Tile(vElecLineFineName,2,11);
+			vElecLine = new Tile(vElecLineFileName,2,11);
 			vElecLine.AlphaColor = Color.FromArgb(255,59,81,122);
 			vElecLine.ColorKey = Color.FromArgb(255,59,81,122);
 
-			hElecLine = new Tile(hElecLineFineName,5,5);
+			hElecLine = new Tile(hElecLineFileName,5,5);
 			hElecLine.AlphaColor = Color.FromArgb(255,55,77,118);
 			hElecLine.ColorKey = Color.FromArgb(255,55,77,118);
 
@@ -527,16 +524,14 @@ namespace DirectX
 		/// </summary>
 		private void Selected(int x,int y)
 		{
-			Common.Position p1 = new Common.Position(x,y);
-
-			ChangeState(p1);
+			ChangeState(new Common.Position(x,y));
 
 		}
 
 		/// <summary>
 		/// process while the two rectangle can be linked.
 		/// </summary>
-		private void link_Linked(object render, LinkEventArgs e)
+		private void link_Linked(object sender, LinkEventArgs e)
 		{
 			p1 = e.P1;
 			p2 = e.P2;
@@ -551,7 +546,7 @@ namespace DirectX
 		/// <summary>
 		/// proess the event while the map is passed.
 		/// </summary>
-		private void link_Passed(object render,System.EventArgs e)
+		private void link_Passed(object sender,System.EventArgs e)
 		{
 			// Stops line drawing for the remaining frames before the board is rebuilt.
 			isOver = true;
@@ -564,7 +559,7 @@ namespace DirectX
 			InitializeMap();
 		}
 
-		private void link_Deaded(object render,System.EventArgs e)
+		private void link_Deaded(object sender,System.EventArgs e)
 		{
 			MessageBox.Show("Dead Event");
 			// With no moves left the board is reshuffled rather than restarted, so elapsed time

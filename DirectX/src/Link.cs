@@ -186,14 +186,10 @@ namespace DirectX
 									// cells on each tile's row, which together give the path to
 									// draw.
 									LinkEventArgs e = new LinkEventArgs();
-									Common.Position p1 = new Common.Position(buffer1[0,0],buffer1[0,1]);
-									Common.Position p2 = new Common.Position(buffer1[nChkLink1,0],buffer1[nChkLink1,1]);
-									Common.Position p3 = new Common.Position(buffer2[nChkLink2,0],buffer2[nChkLink2,1]);
-									Common.Position p4 = new Common.Position(buffer2[0,0],buffer2[0,1]);
-									e.P1 = p1;
-									e.P2 = p2;
-									e.P3 = p3;
-									e.P4 = p4;
+									e.P1 = new Common.Position(buffer1[0,0],buffer1[0,1]);
+									e.P2 = new Common.Position(buffer1[nChkLink1,0],buffer1[nChkLink1,1]);
+									e.P3 = new Common.Position(buffer2[nChkLink2,0],buffer2[nChkLink2,1]);
+									e.P4 = new Common.Position(buffer2[0,0],buffer2[0,1]);
 									Linked(this,e);
 								}
 							}
@@ -266,14 +262,10 @@ namespace DirectX
 								if(Linked != null)
 								{
 									LinkEventArgs e = new LinkEventArgs();
-									Common.Position p1 = new Common.Position(buffer1[0,0],buffer1[0,1]);
-									Common.Position p2 = new Common.Position(buffer1[nChkLink1,0],buffer1[nChkLink1,1]);
-									Common.Position p3 = new Common.Position(buffer2[nChkLink2,0],buffer2[nChkLink2,1]);
-									Common.Position p4 = new Common.Position(buffer2[0,0],buffer2[0,1]);
-									e.P1 = p1;
-									e.P2 = p2;
-									e.P3 = p3;
-									e.P4 = p4;
+									e.P1 = new Common.Position(buffer1[0,0],buffer1[0,1]);
+									e.P2 = new Common.Position(buffer1[nChkLink1,0],buffer1[nChkLink1,1]);
+									e.P3 = new Common.Position(buffer2[nChkLink2,0],buffer2[nChkLink2,1]);
+									e.P4 = new Common.Position(buffer2[0,0],buffer2[0,1]);
 									Linked(this,e);
 								}
 							}
@@ -418,7 +410,7 @@ namespace DirectX
 			finally
 			{
 				if(writer != null)
-					((IDisposable)writer).Dispose();
+					writer.Dispose();
 			}
 		}
 		
@@ -470,7 +462,7 @@ namespace DirectX
 			finally
 			{
 				if(writer != null)
-					((IDisposable)writer).Dispose();
+					writer.Dispose();
 			}
 		}
 
@@ -547,7 +539,7 @@ namespace DirectX
 			for(int i = 0;i < itemAmount;i++)
 			{
 				// The partner index runs from 1 to itemAmount. It is read as an offset from the
-				// first tile by the relative overload of GetAppoitedItem, not as an absolute slot.
+				// first tile by the relative overload of GetAppointedItem, not as an absolute slot.
 				int index = (rd.Next() % itemAmount)+ 1;
 				ChangeAppointedItems(i,index);
 		
@@ -558,10 +550,10 @@ namespace DirectX
 			string s = string.Empty;
 			int firstItemIndex = 0;
 			int firstArrayIndex = 0;
-			GetAppoitedItem(first,out firstItemIndex,out firstArrayIndex); 
+			GetAppointedItem(first,out firstItemIndex,out firstArrayIndex); 
 			int secondItemIndex = 0;
 			int secondArrayIndex = 0;
-			GetAppoitedItem(second,firstItemIndex,firstArrayIndex,out secondItemIndex,out secondArrayIndex);
+			GetAppointedItem(second,firstItemIndex,firstArrayIndex,out secondItemIndex,out secondArrayIndex);
 			s = string.Concat(s,"first=",first,"second=",second,"firstItemIndex=",firstItemIndex,"firstArrayIndex=",firstArrayIndex,
 				"secondItemIndex=",secondItemIndex,"secondArrayIndex=",secondArrayIndex,"                                                                         ");
 			
@@ -580,7 +572,7 @@ namespace DirectX
 			ChangePositionMap(firstItemIndex,firstArrayIndex,secondItemIndex,secondArrayIndex);
 		}
 
-		private void GetAppoitedItem(int index,out int itemIndex,out int arrayIndex)
+		private void GetAppointedItem(int index,out int itemIndex,out int arrayIndex)
 		{
 			// Maps a flat index over all kinds to a kind and a slot. With items = {4, 6}, index 5
 			// sums to 4 and then 10, which gives kind 1 and slot 1.
@@ -600,7 +592,7 @@ namespace DirectX
 
 		}
 
-		private void GetAppoitedItem(int relativeIndex,int relativeitemIndex,int relativearrayIndex,out int itemIndex,out int arrayIndex)
+		private void GetAppointedItem(int relativeIndex,int relativeitemIndex,int relativearrayIndex,out int itemIndex,out int arrayIndex)
 		{
 			int relativeItemRestAmount = items[relativeitemIndex];
 			// When the offset still falls inside the first tile's kind, the target is simply
@@ -698,13 +690,13 @@ namespace DirectX
 		{
 			int kind1 = map[p1.y,p1.x];
 			int kind2 = map[p2.y,p2.x];
-			int arrayIndex = FindApointedItemInStack(p1);
+			int arrayIndex = FindAppointedItemInStack(p1);
 			WriteLog("b.txt");
 			// Passes kind1, the map code; the overload takes kind - 1 from it, as
-			// FindApointedItemInStack does.
+			// FindAppointedItemInStack does.
 			RemovePositionFromStack(kind1,arrayIndex);
 			WriteLog("b.txt");
-			arrayIndex = FindApointedItemInStack(p2);
+			arrayIndex = FindAppointedItemInStack(p2);
 			RemovePositionFromStack(kind2,arrayIndex);
 			WriteLog("b.txt");
 			// The map cells are cleared last; the lookups above need the kind codes still in
@@ -713,7 +705,7 @@ namespace DirectX
 			map[p2.y,p2.x] = 0;
 		}
 
-		private int FindApointedItemInStack(Common.Position p)
+		private int FindAppointedItemInStack(Common.Position p)
 		{
 			int kind = map[p.y,p.x];
 			// Map codes are 1-based kinds, while items and itemStack are 0-based. A code of 0 (an
