@@ -543,14 +543,14 @@ namespace MapEditor {
 
         #region 输入当前显示的地图ID后应用处理
         /// <summary>
-        /// Enter (key value 13) switches to the typed 1-based map number. A number below 1 is
+        /// Enter switches to the typed 1-based map number. A number below 1 is
         /// rejected, and numbers above Count return without a message. With no collection, any
         /// key clears the box.
         /// </summary>
         private void tbxCurrentMap_KeyDown(object sender, System.Windows.Forms.KeyEventArgs e) {
             if (null == mapCollection || mapCollection.Count <= 0)
                 this.tbxCurrentMap.Text = string.Empty;
-            else if (13 == e.KeyValue)
+            else if (Keys.Enter == e.KeyCode)
                 if (Common.IsNumber(tbxCurrentMap.Text) && 0 < int.Parse(tbxCurrentMap.Text)) {
                     // Must run before the switch; edits it does not save stay marked unsaved.
                     CheckIsSave();

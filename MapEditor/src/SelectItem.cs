@@ -87,7 +87,7 @@ namespace MapEditor
         }
 
         private void CreateControl(System.Windows.Forms.Control cc, int x) {
-            Bitmap verticalPicture  = (Bitmap)Image.FromFile(Common.ITEMFILE);
+            Bitmap itemsPicture     = (Bitmap)Image.FromFile(Common.ITEMFILE);
 
             PictureBox pictureBox           = new PictureBox();
             int locationX                   = (x % horizontalItemCount) * (Common.ITEM_WIDTH + 60);
@@ -99,27 +99,26 @@ namespace MapEditor
             pictureBox.Name                 = string.Format("PictureBox{0}", x.ToString("00"));      
             pictureBox.Size                 = new System.Drawing.Size(sizeX, sizeY);
             
-            string itemFile                 = string.Format(Common.ITEMFILE, x.ToString());
             // The sheet holds 11 tiles per row: kind 13 is cut at (2*ITEM_WIDTH, 1*ITEM_HEIGHT).
             // If the sheet is smaller than GRAPH_KIND_COUNT tiles need, Bitmap.Clone throws
             // OutOfMemoryException.
-            pictureBox.Image                = verticalPicture.Clone(new Rectangle(
+            pictureBox.Image                = itemsPicture.Clone(new Rectangle(
                                                                        (x % 11) * Common.ITEM_WIDTH,
                                                                        (x / 11) * Common.ITEM_HEIGHT,
                                                                        Common.ITEM_WIDTH,
                                                                        Common.ITEM_HEIGHT),
-                                                                       verticalPicture.PixelFormat
+                                                                       itemsPicture.PixelFormat
                                                                        );
 
             cc.Controls.Add(pictureBox);
 
             TextBox tempTextBox             = new TextBox();
             tempTextBox.Location            = new Point(locationX + 40, locationY);
-            int softWidth                   = 50;
-            int softHeight                  = 23;
+            int textBoxWidth                = 50;
+            int textBoxHeight               = 23;
             // buttonSubmit_Click looks boxes up by this exact name, so the two formats must match.
             tempTextBox.Name                = string.Format("TextBox{0}", x.ToString("00"));
-            tempTextBox.Size                = new System.Drawing.Size(softWidth, softHeight);
+            tempTextBox.Size                = new System.Drawing.Size(textBoxWidth, textBoxHeight);
             // EachItemAmount, when present, must hold at least GRAPH_KIND_COUNT entries.
             if (null != currentMap.EachItemAmount)
                 tempTextBox.Text            = currentMap.EachItemAmount[x].ToString();
