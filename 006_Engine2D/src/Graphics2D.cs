@@ -322,7 +322,7 @@ namespace Engine2D
 				Rectangle srcRect		= new Rectangle( sx, sy, nWidth, nHeight );
 				Rectangle destRect	= new Rectangle( dx, dy, nWidth, nHeight );
 				if ( pic.UseColorKey )
-					back.Draw( destRect, (Ddraw.Surface)Tiles[pic.Name], srcRect, Ddraw.DrawFlags.DoNotWait | Ddraw.DrawFlags.SourceColorKey );
+					back.Draw( destRect, (Ddraw.Surface)Tiles[pic.Name], srcRect, Ddraw.DrawFlags.DoNotWait | Ddraw.DrawFlags.KeySource );
 				else
 					back.Draw( destRect, (Ddraw.Surface)Tiles[pic.Name], srcRect, Ddraw.DrawFlags.DoNotWait );
 			}

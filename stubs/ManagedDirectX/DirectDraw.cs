@@ -11,7 +11,7 @@ namespace Microsoft.DirectX.DirectDraw
 	public enum CooperativeLevelFlags { Normal, FullscreenExclusive }
 	public enum ColorKeyFlags { SourceDraw }
 	public enum FlipFlags { Wait }
-	[Flags] public enum DrawFlags { Wait = 1, DoNotWait = 2, KeySource = 4, SourceColorKey = 4 }
+	[Flags] public enum DrawFlags { Wait = 1, DoNotWait = 2, KeySource = 4 }
 	[Flags] public enum DrawFastFlags { Wait = 1, DoNotWait = 2, SourceColorKey = 4 }
 
 	public class WasStillDrawingException : Exception { }
