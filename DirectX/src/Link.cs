@@ -621,30 +621,30 @@ namespace DirectX
 			arrayIndex = relativeIndex + relativearrayIndex - total;
 
 		}
-		private void ChangePositionX(int x1,int y1,int x2,int y2)
+		private void ChangePositionX(int kind1,int slot1,int kind2,int slot2)
 		{
-			int tmp = itemStack[x1][y1].x;
-			itemStack[x1][y1].x = itemStack[x2][y2].x;
-			itemStack[x2][y2].x = tmp;
+			int tmp = itemStack[kind1][slot1].x;
+			itemStack[kind1][slot1].x = itemStack[kind2][slot2].x;
+			itemStack[kind2][slot2].x = tmp;
 		}
 
-		private void ChangePositionY(int x1,int y1,int x2,int y2)
+		private void ChangePositionY(int kind1,int slot1,int kind2,int slot2)
 		{
-			int tmp = itemStack[x1][y1].y;
-			itemStack[x1][y1].y = itemStack[x2][y2].y;
-			itemStack[x2][y2].y = tmp;
+			int tmp = itemStack[kind1][slot1].y;
+			itemStack[kind1][slot1].y = itemStack[kind2][slot2].y;
+			itemStack[kind2][slot2].y = tmp;
 		}
 		/// <summary>
 		/// Runs after the X and Y swaps, so the two stack entries already hold each other's
 		/// positions; the map codes are then exchanged to match.
 		/// </summary>
-		private void ChangePositionMap(int x1,int y1,int x2,int y2)
+		private void ChangePositionMap(int kind1,int slot1,int kind2,int slot2)
 		{
-			int tmp1 = itemStack[x1][y1].y;
-			int tmp2 = itemStack[x1][y1].x;
-			int tmp = map[tmp1,tmp2];
-			map[tmp1,tmp2] = map[itemStack[x2][y2].y,itemStack[x2][y2].x];
-			map[itemStack[x2][y2].y,itemStack[x2][y2].x] = tmp;
+			int row = itemStack[kind1][slot1].y;
+			int column = itemStack[kind1][slot1].x;
+			int tmp = map[row,column];
+			map[row,column] = map[itemStack[kind2][slot2].y,itemStack[kind2][slot2].x];
+			map[itemStack[kind2][slot2].y,itemStack[kind2][slot2].x] = tmp;
 		}
 
 		public bool IsDead()
